@@ -10,6 +10,131 @@ namespace COMM
 {
     public partial class FormMain : Form
     {
+        private RFID.Api api = new RFID.Api();
+        private RFID.Udp udp = new RFID.Udp();
+        private System.Collections.Generic.List<RFID.SEC.CFGBody> cfgbodyList = new System.Collections.Generic.List<RFID.SEC.CFGBody>();
+        private volatile bool udp_rev_end;
+        private Ipmodify ipmodify;
+        private Pcsc_form pcsc_form;
+        private BlockPermaLock blockPermaLock;
+
+        public FormMain()
+        {
+            InitializeComponent();
+            flush_serial_port();
+        }
+
+        /// <summary>
+        /// Appends the message to the log box of the selected tab and to the log file.
+        /// </summary>
+        private void callBack(string message)
+        {
+            TextBox[] logs = { textBox26, textBox29, textBox50, textBox66, textBox78 };
+            logs[tabControl.SelectedIndex].AppendText(message);
+            Logger.Instance.WriteLog(message);
+        }
+
+        private void flush_serial_port()
+        {
+            cbPort.Items.Clear();
+            cbPort.Items.AddRange(SerialPort.GetPortNames());
+            if (cbPort.Items.Count > 0)
+                cbPort.SelectedIndex = 0;
+        }
+
+        private void flush_pcsc_port(bool list)
+        {
+            cbPort.Items.Clear();
+            if (list)
+                cbPort.Items.AddRange(RFID.Api.PcscReaders());
+            if (cbPort.Items.Count > 0)
+                cbPort.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// Opens the port selected in cbPort: a PC/SC reader in checkBox1 mode, else a serial port
+        /// at cbBaudrate with the RS485 address in cbAddress.
+        /// </summary>
+        private void connected_pcsc_opt()
+        {
+            int status;
+            if (checkBox1.Checked == true)
+                status = api.OpenPcsc(cbPort.Text);
+            else
+                status = api.OpenSerial(cbPort.Text, int.Parse(cbBaudrate.Text), RFID.Util.hexToByte(cbAddress.Text));
+            connected(status, cbPort.Text);
+        }
+
+        /// <summary>
+        /// Opens TCP to the device selected in comboBox20.
+        /// </summary>
+        private void connected_tcp_opt()
+        {
+            if (comboBox20.SelectedItem == null)
+            {
+                callBack("Please search devices first.\r\n");
+                return;
+            }
+            RFID.SEC.CFGBody body = ((RFID.ComboxItemValue)comboBox20.SelectedItem).Values;
+            connected(api.OpenTcp(comboBox20.Text, body.LocalPort), comboBox20.Text + ":" + body.LocalPort);
+        }
+
+        private void connected(int status, string port)
+        {
+            btnConnect.Text = status == 0 ? "DISCONNECT" : "CONNECT";
+            callBack(port + (status == 0 ? " opened\r\n" : " open failed\r\n"));
+        }
+
+        private void btnConnect_Click(object sender, EventArgs e)
+        {
+            if (btnConnect.Text == "CONNECT")
+            {
+                if (checkBox4.Checked == true)
+                    connected_tcp_opt();
+                else
+                    connected_pcsc_opt();
+            }
+            else
+            {
+                api.Close();
+                btnConnect.Text = "CONNECT";
+                callBack("Port closed\r\n");
+            }
+        }
+
+        /// <summary>
+        /// Same rules as active_14443B_send, for a type A card.
+        /// </summary>
+        private int active_14443A_send()
+        {
+            int rxlen;
+            byte[] recvbuf = new byte[100];
+            int status = api.piccActivateA(out rxlen, recvbuf, null);
+            if (status == 0)
+            {
+                callBack("One card be detected:\r\nISO14443A standard\r\n");
+                callBack("Card message:" + RFID.Util.bytesToHexString(recvbuf, rxlen) + "\r\n");
+                callBack(DateTime.Now.ToString() + "\r\n\r\n");
+            }
+            return status;
+        }
+
+        /// <summary>
+        /// Asks any ISO15693 tag for its system information (flag 02, no UID) and reports its UID.
+        /// </summary>
+        private int active_15693_send()
+        {
+            int retlen;
+            byte[] outbuf = new byte[100];
+            int status = api.ISO15693_Get_SysInfor(0x02, null, out retlen, outbuf, null);
+            if (status == 0)
+            {
+                callBack("One card be detected:\r\nISO15693 standard\r\n");
+                callBack("UID:" + RFID.Util.bytesToHexString(outbuf, 11).Substring(6) + "\r\n");
+                callBack(DateTime.Now.ToString() + "\r\n\r\n");
+            }
+            return status;
+        }
 
         /// <summary>
         /// Flag 0x22 is the only value that requires a UID; every other flag passes uid as null.
@@ -570,24 +695,24 @@ namespace COMM
 
         private void button64_Click(object sender, EventArgs e)
         {
-            if ((RFID.Util.hexStringtoBytes(comboBox18.Items.ToString()).Length != 2) || (RFID.Util.hexStringtoBytes(comboBox19.Items.ToString()).Length != 2))
+            if ((RFID.Util.hexStringtoBytes(comboBox18.Text).Length != 2) || (RFID.Util.hexStringtoBytes(comboBox19.Text).Length != 2))
             {
                 callBack("Pmask or Paction is error!\r\n");
                 return;
             }
-            api.ISO18000P3M3_Lock(RFID.Util.hexStringtoBytes(comboBox18.Items.ToString()), RFID.Util.hexStringtoBytes(comboBox19.Items.ToString()), new RFID.Api.CallbackDelegate(callBack));
+            api.ISO18000P3M3_Lock(RFID.Util.hexStringtoBytes(comboBox18.Text), RFID.Util.hexStringtoBytes(comboBox19.Text), new RFID.Api.CallbackDelegate(callBack));
         }
 
         private void button63_Click(object sender, EventArgs e)
         {
-            if (textBox73.Text.Trim() == "" || comboBox17.Items.ToString() == "")
+            if (textBox73.Text.Trim() == "" || comboBox17.Text == "")
                 return;
-            if ((RFID.Util.hexStringtoBytes(textBox73.Text.Trim()).Length != 4) || (RFID.Util.hexStringtoBytes(comboBox17.Items.ToString()).Length != 1))
+            if ((RFID.Util.hexStringtoBytes(textBox73.Text.Trim()).Length != 4) || (RFID.Util.hexStringtoBytes(comboBox17.Text).Length != 1))
             {
                 callBack("Password or Recommissioning bits is error!\r\n");
                 return;
             }
-            api.ISO18000P3M3_Kill((byte)comboBox15.SelectedIndex, RFID.Util.hexStringtoBytes(textBox73.Text.Trim()), RFID.Util.hexToByte(comboBox17.Items.ToString()), new RFID.Api.CallbackDelegate(callBack));
+            api.ISO18000P3M3_Kill((byte)comboBox15.SelectedIndex, RFID.Util.hexStringtoBytes(textBox73.Text.Trim()), RFID.Util.hexToByte(comboBox17.Text), new RFID.Api.CallbackDelegate(callBack));
         }
 
         /// <summary>

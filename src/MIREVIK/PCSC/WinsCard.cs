@@ -88,6 +88,20 @@ namespace MIREVIK.PCSC
     }
 
     /// <summary>
+    /// 读卡器中卡的状态 (SCardState)
+    /// </summary>
+    public enum SCARD_STATUS
+    {
+        SCARD_UNKNOWN = 0,
+        SCARD_ABSENT = 1,
+        SCARD_PRESENT = 2,
+        SCARD_SWALLOWED = 3,
+        SCARD_POWERED = 4,
+        SCARD_NEGOTIABLE = 5,
+        SCARD_SPECIFIC = 6,
+    }
+
+    /// <summary>
     /// SCARD_IO_REQUEST
     /// </summary>
     public struct SCARD_IO_REQUEST
