@@ -12,7 +12,7 @@ dotnet build -nologo -v q "$stubs/ReaderSim" -o "$stubs/build/sim" >/dev/null
 pgrep -x pcscd >/dev/null || pcscd
 pkill -f ReaderSim.exe; pkill -f ttyUSB0; sleep 0.5
 mono "$stubs/build/sim/ReaderSim.exe" >"$stubs/build/sim.log" 2>&1 &
-# socat ends when the program closes the port, so a loop lays the link anew for the next open.
-bash -c 'while true; do socat pty,link=/dev/ttyUSB0,raw,echo=0,wait-slave tcp:127.0.0.1:6001; sleep 0.1; done' >/dev/null 2>&1 &
+# ignoreeof keeps socat and its link when the program closes the port, for the next open.
+socat pty,link=/dev/ttyUSB0,raw,echo=0,ignoreeof tcp:127.0.0.1:6001,retry=40,interval=0.25 >/dev/null 2>&1 &
 sleep 2
 export LD_PRELOAD=$stubs/build/ptyserial.so LD_LIBRARY_PATH=$stubs/build${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}

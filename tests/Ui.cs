@@ -35,6 +35,11 @@ namespace COMMTests
             c.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
         }
 
+        public void Call(string handler)
+        {
+            typeof(FormMain).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, EventArgs.Empty });
+        }
+
         public void Set(string name, string text)
         {
             Get<Control>(name).Text = text;
