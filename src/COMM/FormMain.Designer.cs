@@ -213,7 +213,7 @@ namespace COMM
             textBox69 = Box(p, "textBox69", 170, 41, 230);
             button57 = Btn(p, "button57", "ReqRN", 10, 70, button57_Click);
             textBox70 = Box(p, "textBox70", 100, 71, 60);
-            Cap(p, "Bank/addr/words", 10, 100);
+            Cap(p, "Memory", 10, 100);
             comboBox12 = Combo(p, "comboBox12", 100, 100, 90, false, "Reserved", "EPC", "TID", "User");
             textBox79 = Box(p, "textBox79", 200, 101, 60);
             textBox79.Text = "0000";
