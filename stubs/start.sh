@@ -10,7 +10,7 @@ gcc -shared -fPIC -O2 -o "$stubs/build/ptyserial.so" "$stubs/ptyserial.c" -ldl
 gcc -shared -fPIC -O2 -o "$stubs/build/libWinSCard.so" "$stubs/winscard.c" -ldl
 dotnet build -nologo -v q "$stubs/ReaderSim" -o "$stubs/build/sim" >/dev/null
 pgrep -x pcscd >/dev/null || pcscd
-pkill -f ReaderSim.exe; pkill -f ttyUSB0; sleep 0.5
+pkill -f ReaderSim.exe || true; pkill -f ttyUSB0 || true; sleep 0.5
 mono "$stubs/build/sim/ReaderSim.exe" >"$stubs/build/sim.log" 2>&1 &
 # ignoreeof keeps socat and its link when the program closes the port, for the next open.
 socat pty,link=/dev/ttyUSB0,raw,echo=0,ignoreeof tcp:127.0.0.1:6001,retry=40,interval=0.25 >/dev/null 2>&1 &
