@@ -28,8 +28,7 @@ namespace COMMTests
                 Form pcsc = ui.Get<Form>("pcsc_form");
                 Assert.StartsWith("3B 80 80 01 01", pcsc.Controls["textAtr"].Text);
                 pcsc.Controls["textApdu"].Text = "00 84 00 00 08";
-                Button send = (Button)pcsc.Controls["buttonSend"];
-                send.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(send, new object[] { System.EventArgs.Empty });
+                Ui.Press(pcsc.Controls["buttonSend"]);
                 string[] reply = pcsc.Controls["textReply"].Text.Split(' ');
                 Assert.Equal(10, reply.Length);
                 Assert.Equal("90 00", reply[8] + " " + reply[9]);

@@ -161,10 +161,10 @@ namespace COMMTests
                 ui.Click("button68");
                 Form lockForm = ui.Get<Form>("blockPermaLock");
                 lockForm.Controls["textMask"].Text = "8000";
-                Click(lockForm.Controls["buttonSend"]);
+                Ui.Press(lockForm.Controls["buttonSend"]);
                 Assert.Equal("Status 00: ", lockForm.Controls["textResult"].Text);
                 ((ComboBox)lockForm.Controls["comboReadLock"]).SelectedIndex = 1;
-                Click(lockForm.Controls["buttonSend"]);
+                Ui.Press(lockForm.Controls["buttonSend"]);
                 Assert.Equal("Status 00: 80 00", lockForm.Controls["textResult"].Text);
                 lockForm.Close();
 
@@ -239,7 +239,7 @@ namespace COMMTests
                 ui.Click("button77");
                 Form editor = ui.Get<Form>("ipmodify");
                 editor.Controls["textSubnet mask"].Text = "255.255.255.0";
-                Click(editor.Controls["buttonSave"]);
+                Ui.Press(editor.Controls["buttonSave"]);
                 ui.Search();
                 Assert.Equal(new byte[] { 255, 255, 255, 0 }, ((RFID.ComboxItemValue)ui.Get<ComboBox>("comboBox20").SelectedItem).Values.SubnetMask);
             }
@@ -248,11 +248,6 @@ namespace COMMTests
         private static string Hex(byte[] b)
         {
             return RFID.Util.bytesToHexFormatString(b, b.Length);
-        }
-
-        private static void Click(Control c)
-        {
-            c.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { System.EventArgs.Empty });
         }
     }
 }

@@ -31,7 +31,11 @@ namespace COMMTests
         /// </summary>
         public void Click(string name)
         {
-            object c = Get<object>(name);
+            Press(Get<object>(name));
+        }
+
+        public static void Press(object c)
+        {
             c.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
         }
 
