@@ -210,7 +210,10 @@ namespace RFID
             return frame;
         }
 
-        private static byte[] ReadFully(Stream s, int n)
+        /// <summary>
+        /// Exactly n bytes from the stream; the stream ending first is an error.
+        /// </summary>
+        public static byte[] ReadFully(Stream s, int n)
         {
             byte[] buf = new byte[n];
             for (int got = 0, r; got < n; got += r)

@@ -112,8 +112,8 @@ static class ReaderSim
                 {
                     while (true)
                     {
-                        byte[] len = Read(s, 2);
-                        byte[] msg = Read(s, (len[0] << 8) | len[1]);
+                        byte[] len = Api.ReadFully(s, 2);
+                        byte[] msg = Api.ReadFully(s, (len[0] << 8) | len[1]);
                         byte[] reply;
                         if (msg.Length == 1)
                             reply = msg[0] == 4 ? atr : null;
@@ -132,15 +132,6 @@ static class ReaderSim
                 Thread.Sleep(500);
             }
         }
-    }
-
-    static byte[] Read(NetworkStream s, int n)
-    {
-        byte[] buf = new byte[n];
-        for (int got = 0, r; got < n; got += r)
-            if ((r = s.Read(buf, got, n - got)) == 0)
-                throw new SocketException();
-        return buf;
     }
 
     /// <summary>
