@@ -52,7 +52,7 @@ namespace RFID
         private TcpClient tcp;
         private Stream stream;
         private byte address;
-        private int hContext, hCard;
+        private IntPtr hContext, hCard;
         private SCARD_PROTOCOLS protocol;
 
         public int OpenSerial(string port, int baudrate, byte addr)
@@ -111,14 +111,14 @@ namespace RFID
                 serial.Close();
             if (tcp != null)
                 tcp.Close();
-            if (hCard != 0)
+            if (hCard != IntPtr.Zero)
                 WinsCard.SCardDisconnect(hCard, SCARD_DISPOSITION.SCARD_LEAVE_CARD);
-            if (hContext != 0)
+            if (hContext != IntPtr.Zero)
                 WinsCard.SCardReleaseContext(hContext);
             serial = null;
             tcp = null;
             stream = null;
-            hCard = hContext = 0;
+            hCard = hContext = IntPtr.Zero;
         }
 
         /// <summary>
@@ -126,7 +126,8 @@ namespace RFID
         /// </summary>
         public static string[] PcscReaders()
         {
-            int context, size = 4096;
+            IntPtr context;
+            int size = 4096;
             byte[] names = new byte[size];
             if (WinsCard.SCardEstablishContext(SCARD_SCOPE.SCARD_SCOPE_USER, 0, 0, out context) != 0)
                 return new string[0];
@@ -232,7 +233,7 @@ namespace RFID
                 stream.Write(request, 0, request.Length);
                 return ReadFrame(stream);
             }
-            if (hCard == 0)
+            if (hCard == IntPtr.Zero)
                 throw new IOException("Port is not open");
             byte[] reply = new byte[1024];
             int len;

@@ -144,7 +144,7 @@ namespace MIREVIK.PCSC
         /// 成功返回SCARD_S_SUCCESS，内部一致性检查失败返回SCARD_F_INTERNAL_ERROR,缺少内存返回SCARD_E_NO_MEMORY
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
-        public static extern UInt32 SCardEstablishContext(SCARD_SCOPE dwScope, Int32 reserverd1, Int32 reserverd2, out Int32 hContext);
+        public static extern UInt32 SCardEstablishContext(SCARD_SCOPE dwScope, Int32 reserverd1, Int32 reserverd2, out IntPtr hContext);
 
         /// <summary>
         /// 列出系统中可用的智能读卡器
@@ -157,7 +157,7 @@ namespace MIREVIK.PCSC
         /// 返回值类似SCardEstablishContext
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
-        public static extern UInt32 SCardListReaders(Int32 hContext, Byte[] mszGroups, Byte[] mszReaders, ref Int32 mszReadersSize);
+        public static extern UInt32 SCardListReaders(IntPtr hContext, Byte[] mszGroups, Byte[] mszReaders, ref Int32 mszReadersSize);
 
         /// <summary>
         /// 用来完成你的应用程序和指定的智能卡之间的连接
@@ -178,11 +178,11 @@ namespace MIREVIK.PCSC
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         public static extern UInt32 SCardConnect(
-            Int32 hContext,
+            IntPtr hContext,
             string szReader,
             SCARD_SHAREMODE dwShareMode,
             SCARD_PROTOCOLS dwProtocols,
-            ref Int32 hCard,
+            ref IntPtr hCard,
             ref SCARD_PROTOCOLS activeProtocol);
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace MIREVIK.PCSC
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         public static extern UInt32 SCardState(
-            Int32 hCard,
+            IntPtr hCard,
             ref SCARD_STATUS pdwState,
             ref SCARD_PROTOCOLS pdwProtocol,
             byte[] ATR,
@@ -224,7 +224,7 @@ namespace MIREVIK.PCSC
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         public static extern UInt32 SCardTransmit(
-            Int32 hCard,
+            IntPtr hCard,
             ref SCARD_IO_REQUEST pioSendPci,
             byte[] pbSendBuffer,
             Int32 cbSendLength,
@@ -245,7 +245,7 @@ namespace MIREVIK.PCSC
         /// </returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         public static extern UInt32 SCardDisconnect(
-            Int32 hCard,
+            IntPtr hCard,
             SCARD_DISPOSITION dwDisposition);
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace MIREVIK.PCSC
         /// <returns>成功则返回SCARD_S_SUCCESS，否则返回SCARD_E_INVALID_HANDLE，或者SCARD_F_INTERNAL_ERROR</returns>
         [DllImport("WinSCard.dll", SetLastError = false, CharSet = CharSet.Ansi)]
         public static extern UInt32 SCardReleaseContext(
-            Int32 hContext);
+            IntPtr hContext);
 
         /// <summary>
         /// Reads a reader or card attribute chosen by dwAttrId into pbAttr. Pass a null buffer to
@@ -266,7 +266,7 @@ namespace MIREVIK.PCSC
         /// </summary>
         [DllImport("WinSCard.dll", CharSet = CharSet.Ansi, SetLastError = false)]
         public static extern UInt32 SCardGetAttrib(
-            Int32 hCard,
+            IntPtr hCard,
             Int32 dwAttrId,
             byte[] pbAttr,
             ref Int32 pcbAttrLen);
