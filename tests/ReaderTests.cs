@@ -84,6 +84,9 @@ namespace COMMTests
                 ui.Set("textBox36", "0084000008");
                 ui.Click("button17");
                 Assert.Contains("90 00", ui.TakeLog());
+                ui.Set("textBox36", "008400000");
+                ui.Click("button17");
+                Assert.Contains("APDU is null", ui.TakeLog());
                 ui.Get<ComboBox>("comboBox5").SelectedIndex = 1;
                 ui.Set("textBox35", "");
                 ui.Click("button15");
@@ -129,7 +132,17 @@ namespace COMMTests
                 ui.Set("textBox67", "123456");
                 ui.Click("button60");
                 Assert.Contains("write data lenght is wrong", ui.TakeLog());
+                ui.Set("textBox67", "12345");
+                ui.Click("button60");
+                Assert.Contains("write data lenght is wrong", ui.TakeLog());
+                ui.Click("button75");
+                Assert.Contains("write data lenght is wrong", ui.TakeLog());
 
+                ui.Set("textBox73", "0000000");
+                ui.Click("button65");
+                Assert.Contains("Password is error!", ui.TakeLog());
+                ui.Click("button63");
+                Assert.Contains("Password or Recommissioning bits is error!", ui.TakeLog());
                 ui.Set("textBox73", "00000000");
                 ui.Click("button64");
                 Assert.Contains("Status: 03 Error", ui.TakeLog());
@@ -149,8 +162,14 @@ namespace COMMTests
                 ui.Set("comboBox18", "00");
                 ui.Click("button64");
                 Assert.Contains("Pmask or Paction is error!", ui.TakeLog());
+                ui.Set("comboBox18", "000");
+                ui.Click("button64");
+                Assert.Contains("Pmask or Paction is error!", ui.TakeLog());
 
                 ui.Set("textBox81", "12");
+                ui.Click("button62");
+                Assert.Contains("handle data error", ui.TakeLog());
+                ui.Set("textBox81", "123");
                 ui.Click("button62");
                 Assert.Contains("handle data error", ui.TakeLog());
                 ui.Set("textBox81", "1234");

@@ -379,7 +379,7 @@ namespace COMM
         }
 
         /// <summary>
-        /// An empty field is rejected before parsing.
+        /// An empty field is rejected before parsing, and text that is not hex after it.
         /// </summary>
         private void button17_Click(object sender, EventArgs e)
         {
@@ -391,6 +391,11 @@ namespace COMM
             }
             uint recvlen;
             byte[] apdu_send = RFID.Util.hexStringtoBytes(textBox36.Text);
+            if (apdu_send == null)
+            {
+                callBack("APDU is null\n");
+                return;
+            }
             api.iccAPDU(((RFID.ComboxItem)comboBox5.SelectedItem).Values, apdu_send.Length, apdu_send, out recvlen, recvbuf, new RFID.Api.CallbackDelegate(callBack));
             return;
         }
@@ -522,7 +527,7 @@ namespace COMM
         {
             if (btnConnect.Text != "CONNECT")
             {
-                cbSerial.Checked = false;
+                cbSerial.Checked = !cbSerial.Checked;
                 callBack("Please disconnect current port first.\r\n");
                 return;
             }
@@ -551,7 +556,7 @@ namespace COMM
         {
             if (btnConnect.Text != "CONNECT")
             {
-                checkBox1.Checked = false;
+                checkBox1.Checked = !checkBox1.Checked;
                 callBack("Please disconnect current port first.\r\n");
                 return;
             }
@@ -663,7 +668,7 @@ namespace COMM
         {
             if (textBox67.Text.Trim() == "")
                 return;
-            byte[] data = RFID.Util.hexStringtoBytes(textBox67.Text.Trim());
+            byte[] data = RFID.Util.hexStringtoBytes(textBox67.Text.Trim()) ?? new byte[0];
             if (data.Length > 256)
             {
                 callBack("write data is too long\n");
@@ -685,7 +690,7 @@ namespace COMM
         private void button65_Click(object sender, EventArgs e)
         {
 
-            if (RFID.Util.hexStringtoBytes(textBox73.Text.Trim()).Length != 4)
+            if (RFID.Util.hexStringtoBytes(textBox73.Text.Trim())?.Length != 4)
             {
                 callBack("Password is error!\r\n");
                 return;
@@ -695,7 +700,7 @@ namespace COMM
 
         private void button64_Click(object sender, EventArgs e)
         {
-            if ((RFID.Util.hexStringtoBytes(comboBox18.Text).Length != 2) || (RFID.Util.hexStringtoBytes(comboBox19.Text).Length != 2))
+            if ((RFID.Util.hexStringtoBytes(comboBox18.Text)?.Length != 2) || (RFID.Util.hexStringtoBytes(comboBox19.Text)?.Length != 2))
             {
                 callBack("Pmask or Paction is error!\r\n");
                 return;
@@ -707,7 +712,7 @@ namespace COMM
         {
             if (textBox73.Text.Trim() == "" || comboBox17.Text == "")
                 return;
-            if ((RFID.Util.hexStringtoBytes(textBox73.Text.Trim()).Length != 4) || (RFID.Util.hexStringtoBytes(comboBox17.Text).Length != 1))
+            if ((RFID.Util.hexStringtoBytes(textBox73.Text.Trim())?.Length != 4) || (RFID.Util.hexStringtoBytes(comboBox17.Text)?.Length != 1))
             {
                 callBack("Password or Recommissioning bits is error!\r\n");
                 return;
@@ -722,7 +727,7 @@ namespace COMM
         {
             byte[] handle;
             handle = RFID.Util.hexStringtoBytes(textBox81.Text.Trim());
-            if (handle.Length != 2)
+            if (handle == null || handle.Length != 2)
             {
                 callBack("handle data error\r\n");
                 return;
@@ -879,6 +884,10 @@ namespace COMM
             Rectangle r = e.Bounds;
             r = new Rectangle(r.X, r.Y + 4, r.Width + 4, r.Height - 4);
             e.Graphics.DrawString(TabName, TabFont, ForeBrush, r, sf);
+            TabFont.Dispose();
+            BackBrush.Dispose();
+            ForeBrush.Dispose();
+            sf.Dispose();
         }
 
         /// <summary>
@@ -893,7 +902,7 @@ namespace COMM
             }
             else
             {
-                byte[] data = RFID.Util.hexStringtoBytes(textBox67.Text.Trim());
+                byte[] data = RFID.Util.hexStringtoBytes(textBox67.Text.Trim()) ?? new byte[0];
                 if (data.Length > 256)
                 {
                     callBack("write data is too long\n");
@@ -922,7 +931,7 @@ namespace COMM
         {
             if (btnConnect.Text != "CONNECT")
             {
-                checkBox4.Checked = false;
+                checkBox4.Checked = !checkBox4.Checked;
                 callBack("Please disconnect current port first.\r\n");
                 return;
             }

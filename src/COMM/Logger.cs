@@ -19,7 +19,7 @@ namespace COMM
    public class Logger
    {
       #region [FIELD]
-      private static object logLock;
+      private static object logLock = new object();
       private static Logger _instance;
       private static string logFileName;
       #endregion
@@ -41,12 +41,12 @@ namespace COMM
       {
          get
          {
-            if (_instance == null)
+            lock (logLock)
             {
-               _instance = new Logger();
-               // The lock object is only created here, so the lock in WriteLog relies on the
-               // caller having gone through Instance first.
-               logLock = new object();
+               if (_instance == null)
+               {
+                  _instance = new Logger();
+               }
             }
             return _instance;
          }
@@ -87,25 +87,24 @@ namespace COMM
             {
                fileName = fileName + "_" + logFileName;
             }
-            // "hh" gives the hour in 12-hour form with no AM/PM marker.
-            string return_string = DateTime.Now.ToString("hh:mm:ss") + ": " + logType.ToString() + ": " + logContent;
-            if (logFile == null)
-            {
-               // The name carries the time to the second and is kept in logFileName, which later
-               // prefixed names reuse. The path is fixed until rollover, so a file opened before
-               // midnight keeps taking entries in the previous day's folder.
-               fileName = logFileName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log";
-               logFile = new FileInfo(path + "\\Log\\" + dayName + "\\" + fileName);
-            }
-
-            if (logSw == null)
-            {
-               logSw = logFile.CreateText();
-               // Each entry reaches disk as it is written, without waiting for Close.
-               logSw.AutoFlush = true;
-            }
+            string return_string = DateTime.Now.ToString("HH:mm:ss") + ": " + logType.ToString() + ": " + logContent;
             lock (logLock)
             {
+               if (logFile == null)
+               {
+                  // The name carries the time to the second and is kept in logFileName, which later
+                  // prefixed names reuse. The path is fixed until rollover, so a file opened before
+                  // midnight keeps taking entries in the previous day's folder.
+                  fileName = logFileName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log";
+                  logFile = new FileInfo(path + "\\Log\\" + dayName + "\\" + fileName);
+               }
+
+               if (logSw == null)
+               {
+                  logSw = logFile.CreateText();
+                  // Each entry reaches disk as it is written, without waiting for Close.
+                  logSw.AutoFlush = true;
+               }
                if (logSw != null)
                {
                   logSw.WriteLine(return_string);
@@ -165,6 +164,10 @@ namespace COMM
          if (logSw != null)
          {
             logSw.Close();
+            // As at rollover, the next entry starts a fresh file.
+            logSw = null;
+            logFile = null;
+            signalLogFileSize = 0;
          }
       }
       #endregion
