@@ -212,17 +212,17 @@ namespace COMM
         private int active_14443B_send()
         {
             int rxlen;
-            int starusb;
+            int status;
 
             byte[] recvbuf = new byte[100];
-            starusb = api.piccActivateB(0, 0, 0, out rxlen, recvbuf, null);
-            if (starusb == 0)
+            status = api.piccActivateB(0, 0, 0, out rxlen, recvbuf, null);
+            if (status == 0)
             {
                 callBack("One card be detected:\r\nISO14443B standard\r\n");
                 callBack("Card message:" + RFID.Util.bytesToHexString(recvbuf, rxlen) + "\r\n");
                 callBack(DateTime.Now.ToString() + "\r\n\r\n");
             }
-            return starusb;
+            return status;
         }
 
         /// <summary>
