@@ -56,7 +56,7 @@ namespace COMM
       #region [METHODS]
       private FileInfo logFile = null;
       private StreamWriter logSw = null;
-      private long signalLogFileSize = 0;
+      private long logFileSize = 0;
 
       /// <summary>
       /// Write một log info ra file.
@@ -110,8 +110,8 @@ namespace COMM
                   logSw.WriteLine(return_string);
                   // Counts characters, not bytes, and leaves out the line break, so rollover comes
                   // after 4 * 1024 * 1024 = 4,194,304 characters of entry text.
-                  signalLogFileSize += return_string.Length;
-                  if (signalLogFileSize > 1024 * 1024 * 4)
+                  logFileSize += return_string.Length;
+                  if (logFileSize > 1024 * 1024 * 4)
                   {
                      // Clearing the writer, file and counter makes the next call start a fresh
                      // file with a new timestamped name.
@@ -119,7 +119,7 @@ namespace COMM
                      logSw.Dispose();
                      logSw = null;
                      logFile = null;
-                     signalLogFileSize = 0;
+                     logFileSize = 0;
                   }
                }
             }
@@ -167,7 +167,7 @@ namespace COMM
             // As at rollover, the next entry starts a fresh file.
             logSw = null;
             logFile = null;
-            signalLogFileSize = 0;
+            logFileSize = 0;
          }
       }
       #endregion
